@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+using TMPro;
+
+public class Date_Content : MonoBehaviour
+{
+    public string date;
+}
