@@ -38,6 +38,8 @@ public class Loader_Admin : MonoBehaviour
         WWWForm _sendFields = new WWWForm();
 
         _sendFields.AddField("version", version);
+
+        StartCoroutine(Sender.getJsonRoutine(getMenuCallback, Enviroment.param_getMenu, _sendFields, false));
     }
 
     public void getMenuCallback(string jsonCallback)

@@ -93,7 +93,7 @@ public class Question_Handler : MonoBehaviour
         wf.AddField("idQuizz", myAnswer.idQuizz);
         wf.AddField("idAnswer", myAnswer.id);
         wf.AddField("idUser", user_info.Id);
-        wf.AddField("idUser", myAnswer.points);
+        wf.AddField("points", myAnswer.points);
 
         StartCoroutine(Sender.getJsonRoutine(getAnswerCallback, Enviroment.param_RankingAdd, wf, false));
     }
