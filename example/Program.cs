@@ -97,7 +97,7 @@ public static class App
         if (!go.activeSelf)
             return string.Empty;
         var screen = new StringBuilder(new string(' ', depth * 2) + go.name);
-        foreach (var c in go.GetComponentsInChildren<Component>(true).Where(c => c.gameObject == go))
+        foreach (var c in go.GetComponents<Component>())
         {
             screen.Append(c switch
             {

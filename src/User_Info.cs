@@ -268,9 +268,9 @@ public class User_Info : MonoBehaviour
             }
         }
 
-        if(!PlayerPrefs.HasKey("Logged"))
+        if(!PlayerPrefs.HasKey("logged"))
         {
-            PlayerPrefs.SetInt("Logged", 0);
+            PlayerPrefs.SetInt("logged", 0);
         }
 
         return true;

@@ -13,7 +13,8 @@ namespace UnityEngine
 {
     public static class Host
     {
-        internal const BindingFlags Members = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        /// <summary>The instance fields or methods that a type itself declares, public or not.</summary>
+        internal const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         internal class Routine
         {
@@ -166,8 +167,8 @@ namespace UnityEngine
         {
             for (Type t = b.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
             {
-                MethodInfo m = t.GetMethod(method, Members | BindingFlags.DeclaredOnly, Type.EmptyTypes);
-                if (m != null && !m.IsStatic)
+                MethodInfo m = t.GetMethod(method, Members, Type.EmptyTypes);
+                if (m != null)
                 {
                     try
                     {
@@ -206,7 +207,7 @@ namespace UnityEngine
             {
                 for (Type t = pair.Key.GetType(); t != typeof(Object); t = t.BaseType)
                 {
-                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    foreach (var f in t.GetFields(Members))
                         f.SetValue(pair.Value, Remap(f.GetValue(pair.Key), map));
                 }
                 if (pair.Value is MonoBehaviour b)

@@ -81,9 +81,9 @@ namespace UnityEngine
             // As Unity's serialization does for a new component: no null strings, arrays or events.
             for (Type t = typeof(T); t != typeof(Component); t = t.BaseType)
             {
-                foreach (var f in t.GetFields(Host.Members | System.Reflection.BindingFlags.DeclaredOnly))
+                foreach (var f in t.GetFields(Host.Members))
                 {
-                    if (f.GetValue(c) != null || f.IsStatic || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
+                    if (f.GetValue(c) != null || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
                         continue;
                     if (f.FieldType == typeof(string))
                         f.SetValue(c, string.Empty);
@@ -103,6 +103,8 @@ namespace UnityEngine
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
+        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
+
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>(false).FirstOrDefault();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive)
@@ -110,7 +112,7 @@ namespace UnityEngine
             var found = new List<T>();
             if (includeInactive || activeInHierarchy)
             {
-                found.AddRange(components.OfType<T>());
+                found.AddRange(GetComponents<T>());
                 foreach (Transform child in transform)
                     found.AddRange(child.gameObject.GetComponentsInChildren<T>(includeInactive));
             }
@@ -310,9 +312,8 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
     }
 
     public class Animator : Component

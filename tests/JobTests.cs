@@ -68,8 +68,11 @@ public class LoginTests : AppTest
     public void FirstAccessRegistersAPasswordTypedTwiceAlike()
     {
         StartApp();
-        Do("type Pannels/Login/FindUser/Cpf 55566677788", "tap Pannels/Login/FindUser/Find");
+        Do("type Pannels/Login/FindUser/Cpf 55566677788");
+        App.Do("tap Pannels/Login/FindUser/Find");
+        Assert.True(Shown("WaitPanel"));
         Until(() => Shown("Pannels/Login/Register"));
+        Assert.False(Shown("WaitPanel"));
         Do("type Pannels/Login/Register/Password abc", "type Pannels/Login/Register/Confirm abd", "tap Pannels/Login/Register/Register");
         Assert.True(Shown("Pannels/Login/Register/Error"));
         Assert.Equal("", (string)server.Attendee("2")["pwd"]);
@@ -200,7 +203,9 @@ public class ChatTests : AppTest
         Host.Run(1);
         Assert.Equal("false", Post("messages/get", "quantity=10"));
 
-        Do("type Pannels/Chat/MessageBox Bom dia", "tap Pannels/Chat/Send");
+        Do("type Pannels/Chat/MessageBox Bom dia");
+        App.Do("tap Pannels/Chat/Send");
+        Assert.False(Shown("WaitPanel"));
         Until(() => Messages().SequenceEqual(new[] { "Bom dia" }));
         Assert.Equal(2, Points(1));
         Assert.Equal("", App.Find("Pannels/Chat/MessageBox").GetComponent<TMPro.TMP_InputField>().text);
@@ -341,6 +346,17 @@ public class QuestionsTests : AppTest
         Until(() => Shown("Pannels/Questions/Sent"));
         Assert.Equal("Qual o horário do almoço?", (string)server.questions.Single()["message"]);
         Assert.Equal("", App.Find("Pannels/Questions/Open/Message").GetComponent<TMPro.TMP_InputField>().text);
+    }
+
+    [Fact]
+    public void UnreachableServerShowsQuestionsClosed()
+    {
+        StartApp();
+        Login("11122233344", "1234");
+        server.Stop();
+        Do("tap Menu/Slider/Questions");
+        Until(() => Shown("Pannels/Questions/Closed"));
+        Assert.False(Shown("WaitPanel"));
     }
 }
 
