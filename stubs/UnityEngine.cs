@@ -274,9 +274,10 @@ namespace UnityEngine
         public bool LoadImage(byte[] data)
         {
             using SKCodec codec = data == null ? null : SKCodec.Create(new MemoryStream(data));
-            if (codec == null)
+            SKBitmap decoded = codec == null ? null : SKBitmap.Decode(codec);
+            if (decoded == null)
                 return false;
-            bitmap = SKBitmap.Decode(codec);
+            bitmap = decoded;
             return true;
         }
 

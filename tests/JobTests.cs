@@ -287,7 +287,7 @@ public class ProfileTests : AppTest
         Do("tap Pannels/Profile/UploadPhoto");
         Until(() => Shown("Pannels/Profile/UploadSuccess"));
         Until(() => Picture("Menu/Slider/Photo").texture.width == 40);
-        Assert.StartsWith(Enviroment(), (string)server.Attendee("1")["photo"]);
+        Assert.StartsWith(PelveTro.API.Enviroment.url + "pictures/", (string)server.Attendee("1")["photo"]);
         Until(() => Points(1) == 5);
 
         Do("tap Pannels/Profile/Logout");
@@ -296,8 +296,6 @@ public class ProfileTests : AppTest
         Assert.False(PlayerPrefs.HasKey("logged"));
         Assert.Equal("", App.Find("Pannels/Login/FindUser/Cpf").GetComponent<TMPro.TMP_InputField>().text);
     }
-
-    private static string Enviroment() => PelveTro.API.Enviroment.url + "pictures/";
 }
 
 public class QuizTests : AppTest
