@@ -30,6 +30,7 @@ namespace UnityEngine
         internal static readonly List<Routine> routines = new List<Routine>();
         internal static readonly List<(MonoBehaviour owner, string method, float at)> invokes = new List<(MonoBehaviour, string, float)>();
         internal static readonly List<GameObject> destroyQueue = new List<GameObject>();
+        private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         private static readonly Stopwatch clock = Stopwatch.StartNew();
         private static int frameCount;
         private static float nextFrame;
@@ -165,21 +166,19 @@ namespace UnityEngine
 
         private static void Call(MonoBehaviour b, string method)
         {
-            for (Type t = b.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+            if (!methods.TryGetValue((b.GetType(), method), out MethodInfo m))
             {
-                MethodInfo m = t.GetMethod(method, Members, Type.EmptyTypes);
-                if (m != null)
-                {
-                    try
-                    {
-                        m.Invoke(b, null);
-                    }
-                    catch (TargetInvocationException e)
-                    {
-                        Report(e.InnerException);
-                    }
-                    return;
-                }
+                for (Type t = b.GetType(); m == null && t != typeof(MonoBehaviour); t = t.BaseType)
+                    m = t.GetMethod(method, Members, Type.EmptyTypes);
+                methods[(b.GetType(), method)] = m;
+            }
+            try
+            {
+                m?.Invoke(b, null);
+            }
+            catch (TargetInvocationException e)
+            {
+                Report(e.InnerException);
             }
         }
 
