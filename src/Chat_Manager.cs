@@ -86,6 +86,7 @@ public class Chat_Manager : MonoBehaviour
     {
         endOfMessages = false;
         backwards = false;
+        processing = false;
         messageBox.text = string.Empty;
 
         OldestMessageID = 0;
@@ -128,6 +129,7 @@ public class Chat_Manager : MonoBehaviour
         if (jsonCallback.Contains("Parameter User ID required.") || jsonCallback.Contains("null") || jsonCallback.Contains("error") || jsonCallback.Contains("false"))
         {
             Debug.Break();
+            processing = false;
         }
         else
         {
@@ -159,6 +161,7 @@ public class Chat_Manager : MonoBehaviour
         if (jsonCallback.Contains("null") || jsonCallback.Contains("error") || jsonCallback.Contains("false"))
         {
             Debug.Break();
+            processing = false;
         }else
         {
             GetMessages(true);
@@ -194,11 +197,11 @@ public class Chat_Manager : MonoBehaviour
 
     public void GetMessagesCallback(string jsonCallback)
     {
-        if(jsonCallback.Contains("An unexpected error occurred! Please use the Error ID to contact support"))
+        if(jsonCallback.Contains("An unexpected error occurred! Please use the Error ID to contact support") || jsonCallback.StartsWith("error"))
         {
             MessageError.SetActive(true);
             
-        }else if(jsonCallback.Contains("false"))
+        }else if(jsonCallback.Trim() == "false")
         {
             if (backwards)
             {
@@ -225,12 +228,11 @@ public class Chat_Manager : MonoBehaviour
     
     public void populateMessages(string json)
     {
-        bool sucess = true;
-
         JsonData _MessagesInfo = JsonMapper.ToObject(json);
 
         foreach(JsonData _data in _MessagesInfo)
         {
+            bool sucess = true;
             int _userId = 0;
             int _messageId = 0;
 

@@ -23,7 +23,7 @@ public class ContentManager : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        if (scrollView.verticalNormalizedPosition < loadMoreContentWhenLeft/parent.childCount)
+        if (autoloadMoreContent && scrollView.verticalNormalizedPosition < loadMoreContentWhenLeft/parent.childCount)
         {
             StartCoroutine(LoadMoreContentRoutine());
         }

@@ -85,6 +85,7 @@ public class Photos_Manager : MonoBehaviour
     public void UpdatePage ()
     {
         lastMessage = false;
+        loadingContent = true;
         // This stops requests started from this component before the list is reset. A pending
         // RefreshTimeout Invoke is not cancelled by this.
         StopAllCoroutines();
@@ -115,9 +116,8 @@ public class Photos_Manager : MonoBehaviour
         {
             Debug.Log(jsonCallback);
         }
-        // This is a substring match on the whole response. Any "false" in it means there is no
-        // post.
-        if(!jsonCallback.Contains("false"))
+        // Only a reply that is false means there is no post.
+        if(jsonCallback.Trim() != "false")
         {
             try
             {
@@ -136,6 +136,7 @@ public class Photos_Manager : MonoBehaviour
                     Debug.Log("Error loading first post!");
                 }
                 actualIndex = updatesInARow;
+                loadingContent = false;
             }
         }
         else
@@ -169,15 +170,15 @@ public class Photos_Manager : MonoBehaviour
                 Debug.Log("End of updates!");
             }
             actualIndex = updatesInARow;
+            loadingContent = false;
         }
     }
 
     public void NextPostCallback (string jsonCallback)
     {
-        if(jsonCallback.Contains("false"))
+        if(jsonCallback.Trim() == "false")
         {
-            // This blocks further loads from Update until UpdatePage clears it. The check also
-            // matches "false" anywhere in the response.
+            // This blocks further loads from Update until UpdatePage clears it.
             lastMessage = true;
             //No more updates for the day
         }
@@ -198,6 +199,7 @@ public class Photos_Manager : MonoBehaviour
                     Debug.Log("Error loading other post!");
                 }
                 actualIndex = updatesInARow;
+                loadingContent = false;
             }
         }
     }
@@ -322,8 +324,8 @@ public class Photos_Manager : MonoBehaviour
     {
         // Clearing the result first makes the loop below wait for this crop rather than return the
         // previous one.
-        cropper.texCropped = null;
         cropper = GetComponent<ImageCropperDemo>();
+        cropper.texCropped = null;
         cropper.tex2Crop = tex;
         cropper.Crop();
 
@@ -422,6 +424,7 @@ public class Photos_Manager : MonoBehaviour
                         if (www.error != null) 
                         {
                             //ERRO
+                            loadPhotoError.SetActive(true);
                         }
                         else
                         {
@@ -451,7 +454,7 @@ public class Photos_Manager : MonoBehaviour
     {
         // With no children, the division gives +Infinity, so this condition passes. timeOut limits
         // triggers to one per refreshRate seconds, apart from loadingContent.
-        if(scrollView.verticalNormalizedPosition < loadMoreContentWhenLeft/parent.childCount && loadingContent == false && timeOut == false && lastMessage == false)
+        if(autoloadMoreContent && scrollView.verticalNormalizedPosition < loadMoreContentWhenLeft/parent.childCount && loadingContent == false && timeOut == false && lastMessage == false)
         {
             print("Hora de carregar mais");
             loadingContent = true;

@@ -251,6 +251,7 @@ public class Profile_Manager : MonoBehaviour
                         if (www.error != null) 
                         {
                             //ERRO
+                            Load_Photo_error.SetActive(true);
                         }
                         else
                         {

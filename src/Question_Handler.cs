@@ -103,7 +103,6 @@ public class Question_Handler : MonoBehaviour
         if (jsonCallBack.Contains("false") || jsonCallBack.Contains("false"))
         {
             Debug.Break();
-            return;
         }
         nextQuestion();
     }

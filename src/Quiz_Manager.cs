@@ -68,21 +68,29 @@ public class Quiz_Manager : MonoBehaviour
         {
             Debug.Log(jsonCallback);
         }
-        if (jsonCallback.Contains("null") || jsonCallback.Contains("not found") || jsonCallback.Contains("required") || jsonCallback.Contains("false"))
+        try
         {
-            Quiz_Code_Error.SetActive(true);
-            Quiz_Code_Tip.SetActive(false);
+            if (!jsonCallback.TrimStart().StartsWith("["))
+            {
+                Quiz_Code_Error.SetActive(true);
+                Quiz_Code_Tip.SetActive(false);
             
+            }
+            else if(populateQuiz(jsonCallback))
+            {
+                Quiz_Code_Error.SetActive(false);
+                Quiz_Code_Tip.SetActive(true);
+                Camera_Panel.SetActive(false);
+                Questions_Panel.SetActive(true);
+                question_Handler.StartQuizPhase();
+            }
+            else
+            {
+                Quiz_Code_Error.SetActive(true);
+                Quiz_Code_Tip.SetActive(false);
+            }
         }
-        else if(populateQuiz(jsonCallback))
-        {
-            Quiz_Code_Error.SetActive(false);
-            Quiz_Code_Tip.SetActive(true);
-            Camera_Panel.SetActive(false);
-            Questions_Panel.SetActive(true);
-            question_Handler.StartQuizPhase();
-        }
-        else
+        catch(System.Exception)
         {
             Quiz_Code_Error.SetActive(true);
             Quiz_Code_Tip.SetActive(false);
@@ -92,6 +100,7 @@ public class Quiz_Manager : MonoBehaviour
 
     public bool populateQuiz(string json)
     {
+        questions.Clear();
         JsonData data = JsonMapper.ToObject(json);
         
         foreach(JsonData question in data)

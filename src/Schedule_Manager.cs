@@ -96,8 +96,8 @@ public class Schedule_Manager : MonoBehaviour
 			DateTime tempEndDate;
 			try
 			{
-                // One unparseable date ends the whole parse. PopulateButtons is skipped, so the
-                // old buttons stay while entries holds only the days read so far.
+                // One unparseable date ends the whole parse. The buttons are then made for the days
+                // read so far.
                 if(!DateTime.TryParse((string) j_data["startDate"], cultureInfo, DateTimeStyles.None, out tempStartDate) || !DateTime.TryParse((string) j_data["endDate"], cultureInfo, DateTimeStyles.None, out tempEndDate))
                 {
                     throw new System.Exception("Failed to parse date! Check the format.");
@@ -106,7 +106,7 @@ public class Schedule_Manager : MonoBehaviour
 			catch(Exception exc)
 			{
 				Debug.Log(exc.Message);
-                return;
+                break;
 			}
             
 			bool dateExists = false;

@@ -127,6 +127,7 @@ public class Timeline_Content : MonoBehaviour
             WWW www = new WWW(photoLink);
             yield return www;
             photoTex = www.texture;
+            www.Dispose();
             try
             {
                 postPhoto.sprite = Sprite.Create(photoTex, new Rect(0, 0, photoTex.width, photoTex.height), new Vector2(.5f, .5f));
@@ -148,7 +149,14 @@ public class Timeline_Content : MonoBehaviour
             WWW www = new WWW(profilePhotoLink);
             yield return www;
             profilePhotoTex = www.texture;
+            www.Dispose();
             userphoto.sprite = Sprite.Create(profilePhotoTex, new Rect(0, 0, profilePhotoTex.width, profilePhotoTex.height), new Vector2(.5f, .5f));
         }
+    }
+
+    private void OnDestroy()
+    {
+        Destroy(photoTex);
+        Destroy(profilePhotoTex);
     }
 }

@@ -78,7 +78,7 @@ public class User_Info : MonoBehaviour
 
     public void publishMessageCallBack(string jsonCallback)
     {
-        if(jsonCallback.Contains("false") || jsonCallback.Contains("null") || jsonCallback.Contains("error"))
+        if(!jsonCallback.TrimStart().StartsWith("{"))
         {
             Debug.Log("error");
         }

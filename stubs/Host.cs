@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's player loop: the frames, the life cycle (Awake, OnEnable, Start,
-// Update), coroutines, Invoke, Destroy at the end of the frame and Instantiate.
+// Update, OnDestroy), coroutines, Invoke, Destroy at the end of the frame and Instantiate.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -29,7 +29,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<Routine> routines = new List<Routine>();
         internal static readonly List<(MonoBehaviour owner, string method, float at)> invokes = new List<(MonoBehaviour, string, float)>();
-        internal static readonly List<GameObject> destroyQueue = new List<GameObject>();
+        internal static readonly List<Object> destroyQueue = new List<Object>();
         private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         private static readonly Stopwatch clock = Stopwatch.StartNew();
         private static int frameCount;
@@ -61,8 +61,12 @@ namespace UnityEngine
                 if (!i.owner.Dead)
                     Call(i.owner, i.method);
             }
-            foreach (var o in destroyQueue.ToList())
-                Kill(o);
+            // What an OnDestroy destroys goes at the end of the queue, and goes in the same frame.
+            for (int i = 0; i < destroyQueue.Count; i++)
+            {
+                if (!destroyQueue[i].destroyed)
+                    Kill(destroyQueue[i]);
+            }
             destroyQueue.Clear();
 
             float rate = Application.targetFrameRate > 0 ? Application.targetFrameRate : 60;
@@ -184,15 +188,21 @@ namespace UnityEngine
 
         private static void Report(Exception e) => Debug.Log(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
 
-        private static void Kill(GameObject go)
+        private static void Kill(Object o)
         {
+            o.destroyed = true;
+            if (o is not GameObject go)
+                return;
             foreach (Transform child in go.transform)
                 Kill(child.gameObject);
-            go.destroyed = true;
             go.live = false;
             go.transform.Attach(null);
             foreach (var c in go.components.OfType<MonoBehaviour>())
+            {
                 Stop(c);
+                if (c.awoken)
+                    Call(c, "OnDestroy");
+            }
             objects.Remove(go);
         }
 

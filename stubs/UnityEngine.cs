@@ -34,7 +34,7 @@ namespace UnityEngine
 
         internal Object Copy() => (Object)MemberwiseClone();
 
-        public static void Destroy(GameObject obj)
+        public static void Destroy(Object obj)
         {
             if (obj is not null)
             {
@@ -347,7 +347,7 @@ namespace UnityEngine
     }
 
     /// <summary>GETs the url, or POSTs the form url-encoded, over real HTTP.</summary>
-    public class WWW
+    public class WWW : IDisposable
     {
         private static readonly HttpClient client = new HttpClient();
         private readonly Task request;
@@ -387,6 +387,8 @@ namespace UnityEngine
                 return tex;
             }
         }
+
+        public void Dispose() => bytes = Array.Empty<byte>();
     }
 
     /// <summary>Keeps its keys in a file (PlayerPrefs.file), so that they outlast the run.</summary>

@@ -15,14 +15,15 @@ using Xunit;
 /// <summary>Runs the app's scene from the start against a server stand-in of the test's own.</summary>
 public abstract class AppTest : IDisposable
 {
-    protected readonly EventServer server;
+    protected EventServer server;
     protected readonly string dir = Directory.CreateTempSubdirectory().FullName;
+    private readonly int port;
 
     protected AppTest(Func<string, string> editSeed = null)
     {
         var socket = new TcpListener(IPAddress.Loopback, 0);
         socket.Start();
-        int port = ((IPEndPoint)socket.LocalEndpoint).Port;
+        port = ((IPEndPoint)socket.LocalEndpoint).Port;
         socket.Stop();
         string seed = Path.Combine(dir, "seed.json");
         File.WriteAllText(seed, (editSeed ?? (s => s))(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))));
@@ -53,6 +54,9 @@ public abstract class AppTest : IDisposable
             Host.Frame();
         }
     }
+
+    /// <summary>The server comes back after it was stopped, its state seeded anew.</summary>
+    protected void RestartServer() => server = new EventServer(port, Path.Combine(dir, "seed.json"));
 
     protected static void Until(Func<bool> done, float seconds = 5)
     {

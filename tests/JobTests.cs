@@ -192,6 +192,14 @@ public class ChatTests : AppTest
         Do("scroll Pannels/Chat/Scroll 1");
         Until(() => Messages().Length == 13);
         Assert.Equal(new[] { "m1", "m2", "m3" }, Messages().Take(3));
+
+        Post("messages/add", "idUser=3&message=isso é false");
+        Until(() => Messages().Last() == "isso é false", 6);
+        // A reply that starts with a message already shown.
+        Post("messages/add", "idUser=3&message=nova");
+        App.Find("Pannels/Chat").GetComponent<Chat_Manager>().GetMessagesCallback(Post("messages/get", "quantity=2"));
+        Host.Frame();
+        Assert.Equal(new[] { "isso é false", "nova" }, Messages().TakeLast(2));
     }
 
     [Fact]
@@ -209,6 +217,29 @@ public class ChatTests : AppTest
         Until(() => Messages().SequenceEqual(new[] { "Bom dia" }));
         Assert.Equal(2, Points(1));
         Assert.Equal("", App.Find("Pannels/Chat/MessageBox").GetComponent<TMPro.TMP_InputField>().text);
+
+        // The chat is left while the send is under way.
+        Do("type Pannels/Chat/MessageBox Oi");
+        App.Do("tap Pannels/Chat/Send");
+        Do("tap Menu/Slider/Home", "tap Menu/Slider/Chat");
+        Until(() => Messages().SequenceEqual(new[] { "Bom dia", "Oi" }));
+    }
+
+    [Fact]
+    public void SendingAndPollingGoOnOnceTheServerIsBack()
+    {
+        StartApp();
+        Login("11122233344", "1234");
+        Do("tap Menu/Slider/Chat");
+        Host.Run(1);
+        server.Stop();
+        Do("type Pannels/Chat/MessageBox Bom dia", "tap Pannels/Chat/Send");
+        Host.Run(5.5f);
+        Assert.True(Shown("Pannels/Chat/Error"));
+
+        RestartServer();
+        Post("messages/add", "idUser=3&message=voltou");
+        Until(() => Messages().SequenceEqual(new[] { "voltou" }), 6);
     }
 }
 
@@ -221,12 +252,12 @@ public class PhotoTests : AppTest
     {
         string image = Uri.EscapeDataString(Convert.ToBase64String(File.ReadAllBytes(PictureFile("p.jpg", 20, 10))));
         for (int i = 1; i <= 7; i++)
-            Post("photos/add", "idUser=3&maxWidth=20&maxHeight=10&description=p" + i + "&image=" + image);
+            Post("photos/add", "idUser=3&maxWidth=20&maxHeight=10&description=p" + i + (i % 2 == 1 ? " false" : "") + "&image=" + image);
         StartApp();
         Login("11122233344", "1234");
         Do("tap Menu/Slider/Photos");
         Until(() => Posts().Length == 5);
-        Assert.Equal(new[] { "p7", "p6", "p5", "p4", "p3" }, Posts());
+        Assert.Equal(new[] { "p7 false", "p6", "p5 false", "p4", "p3 false" }, Posts());
         Assert.Equal("CARLA REIS", Text("Pannels/Photos/Scroll/Posts/Post(Clone)/Name"));
         Until(() => Picture("Pannels/Photos/Scroll/Posts/Post(Clone)/Photo") != null);
         Assert.Equal(20, Picture("Pannels/Photos/Scroll/Posts/Post(Clone)/Photo").texture.width);
@@ -235,24 +266,48 @@ public class PhotoTests : AppTest
         Assert.Equal(5, Posts().Length);
         Do("scroll Pannels/Photos/Scroll 0");
         Until(() => Posts().Length == 7);
-        Assert.Equal(new[] { "p2", "p1" }, Posts().Skip(5));
+        Assert.Equal(new[] { "p2", "p1 false" }, Posts().Skip(5));
+
+        var newest = Under<Timeline_Content>("Pannels/Photos/Scroll/Posts")[0];
+        Do("tap Menu/Slider/Home", "tap Menu/Slider/Photos");
+        Assert.True(newest.photoTex == null);
+    }
+
+    [Fact]
+    public void APostThatCantBeReadEndsItsBatchAndTheNextStillLoads()
+    {
+        string image = Uri.EscapeDataString(Convert.ToBase64String(File.ReadAllBytes(PictureFile("p.jpg", 20, 10))));
+        for (int i = 1; i <= 7; i++)
+            Post("photos/add", "idUser=3&maxWidth=20&maxHeight=10&image=" + image + (i == 5 ? "" : "&description=p" + i));
+        StartApp();
+        Login("11122233344", "1234");
+        Do("tap Menu/Slider/Photos");
+        Until(() => Posts().Length == 3);
+        Do("scroll Pannels/Photos/Scroll 0");
+        Until(() => Posts().Length == 7);
+        Assert.Equal(new[] { "p7", "p6", "", "p4", "p3", "p2", "p1" }, Posts());
     }
 
     [Fact]
     public void NewPostIsCroppedEncodedAndUploadedWithTheTimelinePoints()
     {
+        string image = Uri.EscapeDataString(Convert.ToBase64String(File.ReadAllBytes(PictureFile("p.jpg", 20, 10))));
+        for (int i = 1; i <= 6; i++)
+            Post("photos/add", "idUser=3&maxWidth=20&maxHeight=10&description=p" + i + "&image=" + image);
         StartApp();
         Login("11122233344", "1234");
-        Do("tap Menu/Slider/Photos", "pick " + PictureFile("beach.png", 30, 20), "tap Pannels/Photos/NewPost");
+        Do("tap Menu/Slider/Photos");
+        Until(() => Posts().Length == 5);
+        Do("pick " + PictureFile("beach.png", 30, 20), "tap Pannels/Photos/NewPost");
         Until(() => Shown("Pannels/Photos/Upload"));
         Assert.Equal(30, Picture("Pannels/Photos/Upload/Image").texture.width);
 
         Do("tap Pannels/Photos/Upload/Send");
         Host.Run(0.5f);
-        Assert.Equal("false", Post("photos/get", ""));
+        Assert.Contains("p6", Post("photos/get", ""));
 
         Do("type Pannels/Photos/Upload/Caption Praia", "tap Pannels/Photos/Upload/Send");
-        Until(() => Posts().SequenceEqual(new[] { "Praia" }));
+        Until(() => Posts().SequenceEqual(new[] { "Praia", "p6", "p5", "p4", "p3" }));
         Assert.True(Shown("Pannels/Photos/UploadSuccess"));
         Assert.False(Shown("Pannels/Photos/Upload"));
         Assert.Equal(10, Points(1));
@@ -309,6 +364,10 @@ public class QuizTests : AppTest
         Until(() => Shown("Pannels/Quiz/CodePanel/Error"));
         Assert.False(Shown("Pannels/Quiz/QuestionsPanel"));
 
+        // A quiz left before its end, then loaded again.
+        Do("type Pannels/Quiz/CodePanel/Code QUIZ1", "tap Pannels/Quiz/CodePanel/Send");
+        Until(() => Shown("Pannels/Quiz/QuestionsPanel/PreQuiz"));
+        Do("tap Menu/Slider/Home", "tap Menu/Slider/Quiz");
         Do("type Pannels/Quiz/CodePanel/Code QUIZ1", "tap Pannels/Quiz/CodePanel/Send");
         Until(() => Shown("Pannels/Quiz/QuestionsPanel/PreQuiz"));
         Do("tap Pannels/Quiz/QuestionsPanel/PreQuiz/Start");
@@ -328,6 +387,29 @@ public class QuizTests : AppTest
         Assert.Equal(30, Points(1));
         Do("tap Pannels/Quiz/QuestionsPanel/LastQuestion/End");
         Assert.True(Shown("Pannels/Home"));
+    }
+}
+
+public class QuizErrorTests : AppTest
+{
+    public QuizErrorTests() : base(seed => seed.Replace("\"quiz\": [", "\"quiz\": [ { \"id\": 9, \"code\": \"QUIZ2\", \"dificulty\": 1, \"question\": \"Sem respostas\" },")) { }
+
+    [Fact]
+    public void AQuizThatCantBeReadShowsTheErrorAndARejectedAnswerStillMovesOn()
+    {
+        StartApp();
+        Login("11122233344", "1234");
+        Do("tap Menu/Slider/Quiz", "type Pannels/Quiz/CodePanel/Code QUIZ2", "tap Pannels/Quiz/CodePanel/Send");
+        Until(() => Shown("Pannels/Quiz/CodePanel/Error"));
+
+        Do("type Pannels/Quiz/CodePanel/Code QUIZ1", "tap Pannels/Quiz/CodePanel/Send");
+        Until(() => Shown("Pannels/Quiz/QuestionsPanel/PreQuiz"));
+        Do("tap Pannels/Quiz/QuestionsPanel/PreQuiz/Start");
+        Assert.Equal("Em que cidade acontece o evento?", Text("Pannels/Quiz/QuestionsPanel/Question/Text"));
+
+        server.Attendee("1")["id"] = 0; // the server no longer knows the attendee
+        Do("tap Pannels/Quiz/QuestionsPanel/Question/Answers/Answer(Clone)");
+        Until(() => Shown("Pannels/Quiz/QuestionsPanel/NextQuestion"));
     }
 }
 
