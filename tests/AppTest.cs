@@ -25,9 +25,8 @@ public abstract class AppTest : IDisposable
         socket.Start();
         port = ((IPEndPoint)socket.LocalEndpoint).Port;
         socket.Stop();
-        string seed = Path.Combine(dir, "seed.json");
-        File.WriteAllText(seed, (editSeed ?? (s => s))(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))));
-        server = new EventServer(port, seed);
+        File.WriteAllText(Path.Combine(dir, "seed.json"), (editSeed ?? (s => s))(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))));
+        StartServer();
         Enviroment.url = "http://localhost:" + port + "/";
         PlayerPrefs.file = Path.Combine(dir, "PlayerPrefs.json");
         Application.dataPath = dir;
@@ -55,8 +54,8 @@ public abstract class AppTest : IDisposable
         }
     }
 
-    /// <summary>The server comes back after it was stopped, its state seeded anew.</summary>
-    protected void RestartServer() => server = new EventServer(port, Path.Combine(dir, "seed.json"));
+    /// <summary>Starts the server on the test's port, its state seeded anew; also brings it back after it was stopped.</summary>
+    protected void StartServer() => server = new EventServer(port, Path.Combine(dir, "seed.json"));
 
     protected static void Until(Func<bool> done, float seconds = 5)
     {

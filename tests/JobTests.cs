@@ -237,7 +237,7 @@ public class ChatTests : AppTest
         Host.Run(5.5f);
         Assert.True(Shown("Pannels/Chat/Error"));
 
-        RestartServer();
+        StartServer();
         Post("messages/add", "idUser=3&message=voltou");
         Until(() => Messages().SequenceEqual(new[] { "voltou" }), 6);
     }
@@ -247,12 +247,18 @@ public class PhotoTests : AppTest
 {
     private static string[] Posts() => Under<Timeline_Content>("Pannels/Photos/Scroll/Posts").Select(p => p.Post.text).ToArray();
 
+    /// <summary>Another attendee's app posts count pictures, the i-th with that caption (none when null).</summary>
+    private void PostPhotos(int count, Func<int, string> caption)
+    {
+        string image = Uri.EscapeDataString(Convert.ToBase64String(File.ReadAllBytes(PictureFile("p.jpg", 20, 10))));
+        for (int i = 1; i <= count; i++)
+            Post("photos/add", "idUser=3&maxWidth=20&maxHeight=10&image=" + image + (caption(i) == null ? "" : "&description=" + caption(i)));
+    }
+
     [Fact]
     public void FeedLoadsBatchesNewestFirstAndTheNextAtTheEnd()
     {
-        string image = Uri.EscapeDataString(Convert.ToBase64String(File.ReadAllBytes(PictureFile("p.jpg", 20, 10))));
-        for (int i = 1; i <= 7; i++)
-            Post("photos/add", "idUser=3&maxWidth=20&maxHeight=10&description=p" + i + (i % 2 == 1 ? " false" : "") + "&image=" + image);
+        PostPhotos(7, i => "p" + i + (i % 2 == 1 ? " false" : ""));
         StartApp();
         Login("11122233344", "1234");
         Do("tap Menu/Slider/Photos");
@@ -276,9 +282,7 @@ public class PhotoTests : AppTest
     [Fact]
     public void APostThatCantBeReadEndsItsBatchAndTheNextStillLoads()
     {
-        string image = Uri.EscapeDataString(Convert.ToBase64String(File.ReadAllBytes(PictureFile("p.jpg", 20, 10))));
-        for (int i = 1; i <= 7; i++)
-            Post("photos/add", "idUser=3&maxWidth=20&maxHeight=10&image=" + image + (i == 5 ? "" : "&description=p" + i));
+        PostPhotos(7, i => i == 5 ? null : "p" + i);
         StartApp();
         Login("11122233344", "1234");
         Do("tap Menu/Slider/Photos");
@@ -291,9 +295,7 @@ public class PhotoTests : AppTest
     [Fact]
     public void NewPostIsCroppedEncodedAndUploadedWithTheTimelinePoints()
     {
-        string image = Uri.EscapeDataString(Convert.ToBase64String(File.ReadAllBytes(PictureFile("p.jpg", 20, 10))));
-        for (int i = 1; i <= 6; i++)
-            Post("photos/add", "idUser=3&maxWidth=20&maxHeight=10&description=p" + i + "&image=" + image);
+        PostPhotos(6, i => "p" + i);
         StartApp();
         Login("11122233344", "1234");
         Do("tap Menu/Slider/Photos");
