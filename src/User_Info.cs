@@ -70,13 +70,13 @@ public class User_Info : MonoBehaviour
 
     public void getAppInfo()
     {
-        WWWForm www = new WWWForm();
+        WWWForm form = new WWWForm();
         
-        StartCoroutine(Sender.getJsonRoutine(publishMessageCallBack, Enviroment.param_getAppInfo, www, false));
+        StartCoroutine(Sender.getJsonRoutine(getAppInfoCallback, Enviroment.param_getAppInfo, form, false));
     }
 
 
-    public void publishMessageCallBack(string jsonCallback)
+    public void getAppInfoCallback(string jsonCallback)
     {
         if(!jsonCallback.TrimStart().StartsWith("{"))
         {
