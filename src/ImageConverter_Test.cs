@@ -13,20 +13,20 @@ public class ImageConverter_Test : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        byte[] _txtBytes = tex.EncodeToJPG();
+        byte[] _jpgBytes = tex.EncodeToJPG();
 
-        string T = Convert.ToBase64String(_txtBytes);
+        string base64 = Convert.ToBase64String(_jpgBytes);
 
         if (Sender.DebugMode)
         {
-            Debug.Log("\n" + T + "\n");
+            Debug.Log("\n" + base64 + "\n");
         }
 
         string path = Application.dataPath + "/voting-results.txt";
 
         StreamWriter writer = new StreamWriter(path, true);
 
-        writer.WriteLine(T);
+        writer.WriteLine(base64);
 
         writer.Close();
     }
