@@ -18,8 +18,7 @@ public class ChatMessage_Content : MonoBehaviour
         Date_Text.text = recievedDate;
         try
         {
-            string inputString = recievedDate;
-            DateTime dt = DateTime.SpecifyKind(DateTime.Parse(inputString), DateTimeKind.Utc);
+            DateTime dt = DateTime.SpecifyKind(DateTime.Parse(recievedDate), DateTimeKind.Utc);
             DateTime dt2 = dt.ToLocalTime();
             string result = dt2.ToString("dd/MM - HH:mm");
             Date_Text.text = result;

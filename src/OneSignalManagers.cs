@@ -1,8 +1,6 @@
 using UnityEngine;
 public class OneSignalManagers : MonoBehaviour 
 {
-    private static OneSignal.NotificationOpened bk;
-
     private void Start()
     {
        
